@@ -3,13 +3,8 @@ using UnityEngine;
 
 namespace DaldaLia
 {
-    internal static class Hud
+    internal static partial class Hud
     {
-        static GUIStyle _st;
-        static Texture2D _white;
-        static Font _font;
-        static int _fontSize = -1;
-
         /// <summary>
         /// Uses GUI calls, so it must run inside OnGUI. Any throw skips the rest of the HUD for
         /// this frame.
@@ -41,7 +36,7 @@ namespace DaldaLia
                     }
                     if (Config.ShowLevel.Value)
                     {
-                        string name = string.IsNullOrEmpty(nm) ? Lang.R("未知关卡", "Unknown level") : Lang.Lvl(nm);
+                        string name = string.IsNullOrEmpty(nm) ? Lang.R("未知关卡", "Unknown level") : Lang.TranslateLevel(nm);
                         lvl = lvl.Length > 0 ? (lvl + " · " + name) : name;
                     }
                     // y advances by each drawn line's height. The level line uses fs+2 and
@@ -101,7 +96,7 @@ namespace DaldaLia
                         for (int i = 0; i < max; i++)
                         {
                             var m = mons[i];
-                            string s = Lang.Mon(m.Name) + "  " + Mathf.RoundToInt(m.Dist) + "m";
+                            string s = Lang.TranslateMonster(m.Name) + "  " + Mathf.RoundToInt(m.Dist) + "m";
                             // Rounded up, so 0.2 s left shows as 1 s and only exactly 0 shows 0.
                             if (!m.Alive) s += "  " + Lang.R("✝ 复活 ", "✝ respawn ") + Mathf.CeilToInt(m.Respawn) + "s";
                             y += Line(x, y, s, fs - 1, ColMon, bg);
@@ -119,40 +114,6 @@ namespace DaldaLia
                 }
             }
             catch { }
-        }
-
-        /// <summary>
-        /// Created lazily because GUI.skin is only usable inside OnGUI. If no OS font from the list
-        /// loads, the skin's default font stays.
-        /// </summary>
-        static void Ensure()
-        {
-            if (_st == null)
-            {
-                _st = new GUIStyle(GUI.skin.label);
-                _st.alignment = TextAnchor.MiddleLeft;
-                _st.fontStyle = FontStyle.Bold;
-                _st.wordWrap = false;
-                _st.clipping = TextClipping.Overflow;
-                _st.richText = false;
-            }
-            if (_font == null)
-            {
-                try
-                {
-                    string[] ns = { "Microsoft YaHei UI", "Microsoft YaHei", "SimHei", "SimSun", "Arial Unicode MS" };
-                    _font = Font.CreateDynamicFontFromOSFont(ns, 16);
-                }
-                catch { }
-                if (_font != null) _st.font = _font;
-            }
-            if (_white == null)
-            {
-                // A 1×1 white texture that GUI.color tints into the translucent black backing.
-                _white = new Texture2D(1, 1, TextureFormat.RGBA32, false);
-                _white.SetPixel(0, 0, Color.white);
-                _white.Apply();
-            }
         }
 
         // 返回本行占用的高度
@@ -191,13 +152,5 @@ namespace DaldaLia
             // Advances 1 px more than the box height, leaving a 1 px gap between backing boxes.
             return sz9.y + 3f;
         }
-
-        static readonly Color ColLevel = new Color(1.00f, 0.87f, 0.36f, 1f);
-        static readonly Color ColHead  = new Color(0.78f, 0.82f, 0.90f, 1f);
-        static readonly Color ColMe    = new Color(0.55f, 0.92f, 1.00f, 1f);
-        static readonly Color ColMate  = new Color(0.96f, 0.96f, 0.96f, 1f);
-        static readonly Color ColDead  = new Color(0.72f, 0.42f, 0.42f, 1f);
-        static readonly Color ColMon   = new Color(1.00f, 0.38f, 0.38f, 1f);
-        static readonly Color ColVal   = new Color(0.62f, 0.95f, 0.62f, 1f);
     }
 }

@@ -10,7 +10,7 @@ namespace DaldaLia
     // Language support: 中文 / English, switchable from the config menu.
     //
     // Everything the player sees is laid out here ONCE, as zh/en pairs.
-    internal static class Lang
+    internal static partial class Lang
     {
         // Own config slot, so it can never collide with the menu's built-ins.
         public const string SecLang = "0.Language";
@@ -252,15 +252,5 @@ namespace DaldaLia
                 "本局场上还没被拿走的贵重物品总价",
                 "Total dollar value of valuables still lying around this run." },
         };
-
-        /// <summary>
-        /// Linear scan by id. Returns null for an unknown id, and callers treat that as an
-        /// untracked option.
-        /// </summary>
-        public static string[] Row(string id)
-        {
-            for (int i = 0; i < T.Length; i++) if (T[i][0] == id) return T[i];
-            return null;
-        }
     }
 }

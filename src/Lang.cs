@@ -10,12 +10,8 @@ namespace DaldaLia
     /// <summary>
     /// Chinese/English name maps, built on the first Tr call.
     /// </summary>
-    internal static class Lang
+    internal static partial class Lang
     {
-        public const string SecLang = "0.Language";
-        public const string KeyLang = "Language";
-        public static ConfigEntry<string> Cur;                 // "中文" or "English"
-
         private static Dictionary<string, string> _pairs;      // zh value <-> en value
         private static Dictionary<string, string[]> _byKey;    // key -> [chinese, english]
         private static bool _tried;
@@ -25,14 +21,6 @@ namespace DaldaLia
         /// </summary>
         public static bool IsEnglish { get { return Cur != null && Cur.Value == "English"; } }
         public static string Pick(string zh, string en) { return IsEnglish ? en : zh; }
-
-        private static bool HasCjk(string s)
-        {
-            if (string.IsNullOrEmpty(s)) return false;
-            // Only CJK ideographs count. A string with none of them is treated as English.
-            foreach (char ch in s) if (ch >= '\u3400' && ch <= '\u9FFF') return true;
-            return false;
-        }
 
         // Key form: uppercase, with every non-alphanumeric character as an underscore.
         private static string Norm(string s)

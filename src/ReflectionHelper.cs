@@ -15,6 +15,7 @@ namespace DaldaLia
         /// <summary>
         /// Returns the first type whose simple Name matches across the loaded assemblies. Misses
         /// are cached as null too, so they are never looked up again.
+        /// A full name, namespace included, matches as well.
         /// </summary>
         public static Type FindType(string simpleName)
         {
@@ -31,7 +32,7 @@ namespace DaldaLia
                     try { all = asm.GetTypes(); }
                     catch { continue; }
                     foreach (Type x in all)
-                        if (x.Name == simpleName) { t = x; break; }
+                        if (x.Name == simpleName || x.FullName == simpleName) { t = x; break; }
                     if (t != null) break;
                 }
             }

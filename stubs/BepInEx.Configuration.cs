@@ -89,19 +89,17 @@ namespace BepInEx.Configuration
         public object[] Tags { get; }
     }
 
+    // The values a setting takes, as the config menu shows them: a list, or a range as a slider.
     public abstract class AcceptableValueBase { }
 
     public class AcceptableValueList<T> : AcceptableValueBase
     {
-        public AcceptableValueList(params T[] acceptableValues) { AcceptableValues = acceptableValues; }
-        public T[] AcceptableValues { get; }
+        public AcceptableValueList(params T[] acceptableValues) { }
     }
 
     public class AcceptableValueRange<T> : AcceptableValueBase
     {
-        public AcceptableValueRange(T minValue, T maxValue) { MinValue = minValue; MaxValue = maxValue; }
-        public T MinValue { get; }
-        public T MaxValue { get; }
+        public AcceptableValueRange(T minValue, T maxValue) { }
     }
 
     public abstract class ConfigEntryBase

@@ -84,6 +84,7 @@ namespace DaldaLia.Tests
                 }
                 Assert.Contains("\nX position (px) = 42\n", file);
                 Assert.Equal("Text scale", Config.Scale.Definition.Key);
+                Assert.Same(Config.PosX, Host.First.Config.Bind("1. Display", "X position (px)", 0f));
                 Assert.Same(range, Config.Scale.Description.AcceptableValues);
                 string[] lines = Host.Frame(0.1f);
                 Assert.Equal(new[] { "◆ Level 3 · Headman Manor", "── Team ──", "Me (me)  100/100" }, lines.Take(3));

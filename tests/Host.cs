@@ -14,8 +14,9 @@ namespace DaldaLia.Tests
     internal static class Host
     {
         public static readonly string Cfg = Path.Combine(Directory.GetCurrentDirectory(), "BepInEx", "config", Plugin.Guid + ".cfg");
-        // The config file and the console right after the run's first load, the only one in which
-        // the language entry is bound.
+        // The run's first load, the only one in which the language entry is bound, with its config
+        // file and console right after it.
+        public static readonly Plugin First;
         public static readonly string FirstFile, FirstLog;
         public static GameObject Go;
 
@@ -33,7 +34,8 @@ namespace DaldaLia.Tests
             var log = new StringWriter();
             var stdout = System.Console.Out;
             System.Console.SetOut(log);
-            Start();
+            // A file from an older version, with a title since renamed.
+            First = Start("[1.显示]\n字号像素 = 0\n");
             System.Console.SetOut(stdout);
             FirstLog = log.ToString();
             FirstFile = File.ReadAllText(Cfg);

@@ -10,7 +10,7 @@ namespace DaldaLia.Tests
 {
     public class ControlTests
     {
-        static string File_() { return File.ReadAllText(Host.Cfg).Replace("\r", ""); }
+        static string Saved() { return File.ReadAllText(Host.Cfg).Replace("\r", ""); }
 
         [Fact]
         public void The_hotkey_hides_and_shows_the_overlay_and_saves_at_once()
@@ -19,9 +19,9 @@ namespace DaldaLia.Tests
             Host.Player("Me", 0f, 0f, 100, local: true);
 
             Assert.Empty(Host.Frame(2f, KeyCode.F2));
-            Assert.Contains("\n显示HUD = false\n", File_());
+            Assert.Contains("\n显示HUD = false\n", Saved());
             Assert.Contains("── 队伍 ──", Host.Frame(2f, KeyCode.F2));
-            Assert.Contains("\n显示HUD = true\n", File_());
+            Assert.Contains("\n显示HUD = true\n", Saved());
         }
 
         [Fact]
@@ -43,9 +43,9 @@ namespace DaldaLia.Tests
             Assert.Contains("HUD 位置 20,200", moved);
             Assert.Contains("HUD 位置 20,200", Host.Frame(0.3f));
             Assert.DoesNotContain("HUD 位置 20,200", Host.Frame(0.1f));
-            Assert.Contains("\n横向位置(像素) = 10\n", File_());
+            Assert.Contains("\n横向位置(像素) = 10\n", Saved());
             Object.Destroy(Host.Go);
-            Assert.Contains("\n横向位置(像素) = 20\n", File_());
+            Assert.Contains("\n横向位置(像素) = 20\n", Saved());
         }
 
         [Fact]
@@ -74,7 +74,7 @@ namespace DaldaLia.Tests
             {
                 Lang.Cur.Value = "English";
 
-                string file = File_();
+                string file = Saved();
                 foreach (string[] row in Lang.TranslationTable)
                 {
                     Assert.Contains("[" + row[2] + "]\n", file);
@@ -97,8 +97,8 @@ namespace DaldaLia.Tests
                 Lang.Cur.Value = "中文";
                 Host.Frame();
                 Assert.Equal(1, ConfigMenu.ModMenusCreated);
-                Assert.Contains("[1.显示]\n", File_());
-                Assert.Contains("\n横向位置(像素) = 42\n", File_());
+                Assert.Contains("[1.显示]\n", Saved());
+                Assert.Contains("\n横向位置(像素) = 42\n", Saved());
             }
             finally { Lang.Cur.Value = "中文"; }
         }

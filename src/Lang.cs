@@ -190,8 +190,8 @@ namespace DaldaLia
             new[]{"Chef","主厨"},
             new[]{"Upscream","尖啸者"},
             new[]{"Rugrat","顽童"},
-            new[]{"Pony","波尼"},
             new[]{"Snatcher","波尼"},
+            new[]{"Pony","波尼"},                     // after Snatcher, so 波尼 reads back as Pony
             new[]{"Shop","商店"},
         };
 

@@ -130,18 +130,18 @@ namespace DaldaLia
                         string nm = ReflectionHelper.Str(ReflectionHelper.Get(ep, "enemyName"));
                         m.Name = string.IsNullOrEmpty(nm) ? "?" : nm.Trim();
                         m.Alive = ReflectionHelper.Bool(ReflectionHelper.Get(ep, "Spawned"));
-                        Vector3 ep3 = Vector3.zero;
+                        Vector3 pos = Vector3.zero;
                         var tr = ReflectionHelper.Get(ep, "transform") as Transform;
-                        if (tr != null) ep3 = tr.position;
+                        if (tr != null) pos = tr.position;
                         object inner = ReflectionHelper.Get(ep, "Enemy"); // EnemyParent 里头的 Enemy（不是 Enemies 列表）
                         if (inner != null)
                         {
                             var ct = ReflectionHelper.Get(inner, "CenterTransform") as Transform;
-                            if (ct != null) ep3 = ct.position;
+                            if (ct != null) pos = ct.position;
                         }
                         // Distance is horizontal only: an enemy 3 m above and 4 m across reads 4
                         // m.
-                        Vector3 dv = ep3 - lp; dv.y = 0f;
+                        Vector3 dv = pos - lp; dv.y = 0f;
                         m.Dist = dv.magnitude;
 
                         int id = eo.GetInstanceID();
@@ -159,9 +159,9 @@ namespace DaldaLia
                             if (!_goneAt.TryGetValue(id, out float goneAt)) { goneAt = now; _goneAt[id] = now; }
                             float t = now - goneAt;
                             float fld = ReflectionHelper.Num(ReflectionHelper.Get(ep, "DespawnedTimer"));
-                            float s = ReflectionHelper.Num(ReflectionHelper.Get(ep, "DespawnedTimeMin"));
+                            float total = ReflectionHelper.Num(ReflectionHelper.Get(ep, "DespawnedTimeMin"));
                             // Falls back to 30 s when the minimum is missing or not positive.
-                            if (s <= 0f) s = 30f;
+                            if (total <= 0f) total = 30f;
                             // 用游戏自己这只怪的 DespawnedTimer 走向来判断它在算加法还是减法，
                             // 不依赖任何枚举类型
                             int dir = 0;
@@ -177,12 +177,12 @@ namespace DaldaLia
                             _fieldPrev[id] = fld;
                             _fieldDir[id] = dir;
                             float rem;
-                            // Example with s=30: if rising and fld=12, the countdown is 18 s; if
+                            // Example with total=30: if rising and fld=12, the countdown is 18 s; if
                             // the direction is still unknown and t=5, it is 25 s. Negative results
                             // show as 0.
                             if (dir == 1) rem = fld;              // 这只怪是下降的：直接读剩余秒数
-                            else if (dir == 2) rem = s - fld;     // 上涨：剩余 = 封顶值 − 当前
-                            else rem = s - t;                // 还不知道→按本机计时兜底
+                            else if (dir == 2) rem = total - fld;     // 上涨：剩余 = 封顶值 − 当前
+                            else rem = total - t;                // 还不知道→按本机计时兜底
                             m.Respawn = rem > 0f ? rem : 0f;
                         }
                         Mons.Add(m);

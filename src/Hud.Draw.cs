@@ -125,19 +125,19 @@ namespace DaldaLia
             // fontSize is set only when it changes and must be set before CalcSize measures the
             // text.
             if (sz != _fontSize) { _st.fontSize = sz; _fontSize = sz; }
-            Vector2 sz9 = _st.CalcSize(new GUIContent(text));
+            Vector2 textSize = _st.CalcSize(new GUIContent(text));
             // 底色默认 0 = 不画底
-            var box = new Rect(x, topY, sz9.x + 6f, sz9.y + 2f);
+            var box = new Rect(x, topY, textSize.x + 6f, textSize.y + 2f);
             if (bgA > 0.001f)
             {
                 // GUI.color is restored so later GUI draws are not tinted.
-                Color canon0 = GUI.color;
+                Color oldColor = GUI.color;
                 GUI.color = new Color(0f, 0f, 0f, bgA);
                 GUI.DrawTexture(box, _white);
-                GUI.color = canon0;
+                GUI.color = oldColor;
             }
             // 描边（黑色文字轮廓）——这样不管底色多少、什么背景颜色，文字都清清楚楚
-            Color canon = _st.normal.textColor;
+            Color oldTextColor = _st.normal.textColor;
             // Four black copies offset 1 px at 85% of the text alpha, with the real text drawn
             // last on top. textColor is restored because the style is shared.
             _st.normal.textColor = new Color(0f, 0f, 0f, Mathf.Clamp01(fg.a) * 0.85f);
@@ -148,9 +148,9 @@ namespace DaldaLia
             // 本体文字
             _st.normal.textColor = fg;
             GUI.Label(box, text, _st);
-            _st.normal.textColor = canon;
+            _st.normal.textColor = oldTextColor;
             // Advances 1 px more than the box height, leaving a 1 px gap between backing boxes.
-            return sz9.y + 3f;
+            return textSize.y + 3f;
         }
     }
 }

@@ -69,7 +69,7 @@ namespace DaldaLia
                     if (r == null) continue;
                     var e = kv.Value;
                     var odesc = e.Description;
-                    var ndesc = new ConfigDefinition(Lang.En ? r[2] : r[1], Lang.En ? r[4] : r[3]);
+                    var ndef = new ConfigDefinition(Lang.En ? r[2] : r[1], Lang.En ? r[4] : r[3]);
                     // Existing tags and the acceptable range are carried over, so sliders stay
                     // sliders after a switch.
                     var tags  = (odesc != null && odesc.Tags != null) ? (object[])odesc.Tags : new object[0];
@@ -77,7 +77,7 @@ namespace DaldaLia
                         odesc == null ? null : odesc.AcceptableValues, tags);
                     // Definitions must be rewritten before RebuildEntries, which keys the table by
                     // the new Definition.
-                    SetBacking(e, "Definition", ndesc);
+                    SetBacking(e, "Definition", ndef);
                     SetBacking(e, "Description", desc);
                 }
                 RebuildEntries();
@@ -98,14 +98,14 @@ namespace DaldaLia
         static void RebuildEntries()
         {
             // If the private field is absent, the table is left as it was.
-            var secF = typeof(ConfigFile).GetField("Entries",
+            var entriesF = typeof(ConfigFile).GetField("Entries",
                 BindingFlags.Instance | BindingFlags.NonPublic);
-            if (secF == null) return;
-            var sec = new Dictionary<ConfigDefinition, ConfigEntryBase>();
+            if (entriesF == null) return;
+            var entries = new Dictionary<ConfigDefinition, ConfigEntryBase>();
             // Only entries bound through B plus the language entry survive the re-key.
-            foreach (var kv in _map) if (kv.Value != null) sec[kv.Value.Definition] = kv.Value;
-            if (Lang.Cur != null) sec[Lang.Cur.Definition] = Lang.Cur;
-            secF.SetValue(_c, sec);
+            foreach (var kv in _map) if (kv.Value != null) entries[kv.Value.Definition] = kv.Value;
+            if (Lang.Cur != null) entries[Lang.Cur.Definition] = Lang.Cur;
+            entriesF.SetValue(_c, entries);
         }
 
         // Drop entries read from disk under the old language's names.

@@ -16,7 +16,7 @@ namespace DaldaLia
         /// <summary>
         /// Starts far in the past so the position hint is not shown at launch.
         /// </summary>
-        float _saveT = -99f;
+        float _moveT = -99f;
 
 
         internal static void LogInfo(string s)  { try { if (Log != null) Log.LogInfo(s); }    catch {} }
@@ -67,7 +67,7 @@ namespace DaldaLia
             DaldaLia.Config.PosX.Value = Mathf.Max(0f, DaldaLia.Config.PosX.Value + dx);
             DaldaLia.Config.PosY.Value = Mathf.Max(0f, DaldaLia.Config.PosY.Value + dy);
             _moved = true;
-            _saveT = Time.unscaledTime;
+            _moveT = Time.unscaledTime;
         }
 
         bool _moved;
@@ -78,7 +78,7 @@ namespace DaldaLia
             {
                 Hud.DrawAll();
                 // The hint stays up for 0.35 s after the last move.
-                if (Time.unscaledTime - _saveT < 0.35f) Hint();
+                if (Time.unscaledTime - _moveT < 0.35f) Hint();
             }
             catch {}
         }

@@ -17,11 +17,11 @@ namespace DaldaLia
         /// are cached as null too, so they are never looked up again.
         /// A full name, namespace included, matches as well.
         /// </summary>
-        public static Type FindType(string simpleName)
+        public static Type FindType(string typeName)
         {
-            if (string.IsNullOrEmpty(simpleName)) return null;
+            if (string.IsNullOrEmpty(typeName)) return null;
             Type t;
-            if (_types.TryGetValue(simpleName, out t)) return t;
+            if (_types.TryGetValue(typeName, out t)) return t;
             t = null;
             try
             {
@@ -32,12 +32,12 @@ namespace DaldaLia
                     try { all = asm.GetTypes(); }
                     catch { continue; }
                     foreach (Type x in all)
-                        if (x.Name == simpleName || x.FullName == simpleName) { t = x; break; }
+                        if (x.Name == typeName || x.FullName == typeName) { t = x; break; }
                     if (t != null) break;
                 }
             }
             catch {}
-            _types[simpleName] = t;
+            _types[typeName] = t;
             return t;
         }
 

@@ -29,7 +29,7 @@ namespace DaldaLia
         /// </summary>
         public static void Bind(ConfigFile c)
         {
-            DaldaLia.LangHost.Init(c);
+            LangHost.Init(c);
             Show         = LangHost.B(c, "show",      true, null);
             Key          = LangHost.B(c, "key",       KeyCode.F2, null);
             PosX         = LangHost.B(c, "x",         10f, null);

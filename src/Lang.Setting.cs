@@ -33,8 +33,8 @@ namespace DaldaLia
 
         // Monster names come back from the game in English. In Chinese mode they
         // are looked up here; in English mode the game's own name is shown.
-        static readonly System.Collections.Generic.Dictionary<string, string> MonZh =
-            new System.Collections.Generic.Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
+        static readonly Dictionary<string, string> MonZh =
+            new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
             {
                 {"Animal", "野兽"}, {"Banger", "轰鸣者"}, {"Clown", "小丑"}, {"Birthday Boy", "庆生小子"},
                 {"Cleanup Crew", "投弹者"}, {"Bowtie", "领结客"}, {"Peeper", "窥视者"},
@@ -73,7 +73,7 @@ namespace DaldaLia
         // The game's Chinese and English localization tables are paired by their
         // LEVEL.NAME.xx keys into a two-way table, so a level name is translated
         // either way at the point it is drawn. Unmapped names stay as given.
-        static System.Collections.Generic.Dictionary<string, string> _lvlMap;
+        static Dictionary<string, string> _lvlMap;
         /// <summary>
         /// This makes the build run at most once. If it fails or the files are missing, the map
         /// keeps whatever it got and is never rebuilt.
@@ -99,7 +99,7 @@ namespace DaldaLia
         /// Stores a pair in both directions, with the Chinese side as key `a`. For example ("Shop",
         /// "商店") is swapped and yields 商店→Shop and Shop→商店.
         /// </summary>
-        static void AddLvlPair(System.Collections.Generic.Dictionary<string, string> m, string a, string b)
+        static void AddLvlPair(Dictionary<string, string> m, string a, string b)
         {
             if (string.IsNullOrEmpty(a) || string.IsNullOrEmpty(b)) return;
             a = a.Trim(); b = b.Trim();
@@ -121,7 +121,7 @@ namespace DaldaLia
         /// A missing file or any read error leaves `into` unchanged. The whole file is read before
         /// anything is added.
         /// </summary>
-        static void ReadLvlTsv(string path, System.Collections.Generic.Dictionary<string, string> into)
+        static void ReadLvlTsv(string path, Dictionary<string, string> into)
         {
             try
             {
@@ -144,12 +144,12 @@ namespace DaldaLia
 
         static void BuildLvlMap()
         {
-            var refined = new System.Collections.Generic.Dictionary<string, string>(StringComparer.Ordinal);
+            var refined = new Dictionary<string, string>(StringComparer.Ordinal);
             // Seeded before the tables so this pair beats any table entry for 商店 or Shop.
             AddLvlPair(refined, "商店", "Shop");
 
-            var zh = new System.Collections.Generic.Dictionary<string, string>(StringComparer.Ordinal);
-            var en = new System.Collections.Generic.Dictionary<string, string>(StringComparer.Ordinal);
+            var zh = new Dictionary<string, string>(StringComparer.Ordinal);
+            var en = new Dictionary<string, string>(StringComparer.Ordinal);
             try
             {
                 // Chinese names come from the root Menu.tsv and English names from
@@ -185,7 +185,7 @@ namespace DaldaLia
                 {
                     Plugin.LogWarn("lang lvl: " + ex.Message);
                     // After a failure every lookup misses, so names pass through trimmed.
-                    _lvlMap = new System.Collections.Generic.Dictionary<string, string>(StringComparer.Ordinal);
+                    _lvlMap = new Dictionary<string, string>(StringComparer.Ordinal);
                 }
             }
             string t = s.Trim();

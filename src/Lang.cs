@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
-using BepInEx.Configuration;
 using UnityEngine;
 
 namespace DaldaLia

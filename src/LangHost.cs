@@ -72,7 +72,7 @@ namespace DaldaLia
                     var ndef = new ConfigDefinition(Lang.En ? r[2] : r[1], Lang.En ? r[4] : r[3]);
                     // Existing tags and the acceptable range are carried over, so sliders stay
                     // sliders after a switch.
-                    var tags  = (odesc != null && odesc.Tags != null) ? (object[])odesc.Tags : new object[0];
+                    var tags  = (odesc != null && odesc.Tags != null) ? odesc.Tags : new object[0];
                     var desc  = new ConfigDescription(Lang.R(r[5], r[6]),
                         odesc == null ? null : odesc.AcceptableValues, tags);
                     // Definitions must be rewritten before RebuildEntries, which keys the table by
